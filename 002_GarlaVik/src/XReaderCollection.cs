@@ -1,0 +1,40 @@
+using System.Runtime.InteropServices;
+using Microsoft.Win32;
+
+namespace GarlaVik
+{
+    //
+    // ################################################################
+    // XReaderCollection
+    // ################################################################
+    //
+
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [GuidAttribute("CAC5592F-EBA5-487C-AF8A-F35A70FAA33B")]
+    public class XReaderCollection : ObjectSafety
+    {
+        DPUruNet.ReaderCollection m_readers = null;
+
+        // constructors
+        public XReaderCollection() { }
+
+        public System.Collections.ArrayList GetReaders()
+        {
+            m_readers = DPUruNet.ReaderCollection.GetReaders();
+
+            System.Collections.ArrayList en = new System.Collections.ArrayList();
+
+            foreach (DPUruNet.Reader reader in m_readers)
+            {
+                en.Add(new XReader(reader));
+            }
+
+            return en;
+        }
+
+        public void Dispose()
+        {
+            m_readers.Dispose();
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Security.Permissions;
+using ComTypes = System.Runtime.InteropServices.ComTypes;
+
+namespace GarlaVik
+{
+    public class ObjectSafety: IObjectSafety
+    {
+
+        public enum ObjectSafetyOptions
+        {
+            INTERFACESAFE_FOR_UNTRUSTED_CALLER = 0x00000001,
+            INTERFACESAFE_FOR_UNTRUSTED_DATA = 0x00000002,
+            INTERFACE_USES_DISPEX = 0x00000004,
+            INTERFACE_USES_SECURITY_MANAGER = 0x00000008
+        }
+
+        public int GetInterfaceSafetyOptions(ref Guid riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
+        {
+            ObjectSafetyOptions supportedAndEnabledOptions = ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_CALLER | ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_DATA;
+            pdwSupportedOptions = (int)supportedAndEnabledOptions;
+            pdwEnabledOptions = (int)supportedAndEnabledOptions;
+            return 0;
+        }
+
+        public int SetInterfaceSafetyOptions(ref Guid riid, int dwOptionSetMask, int dwEnabledOptions)
+        {
+            return 0;
+        }
+    }
+}
