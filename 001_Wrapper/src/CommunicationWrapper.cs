@@ -395,12 +395,7 @@ namespace Wrapper
         /// </summary>
         private Parameter CreateParameter<T>(T paramObject)
         {
-            return new Parameter()
-            {
-                Name = "application/json",
-                Type = ParameterType.RequestBody,
-                Value = JsonConvert.SerializeObject(paramObject)
-            };
+            return new Parameter("application/json", JsonConvert.SerializeObject(paramObject), ParameterType.RequestBody);
         }
 
         /// <summary>

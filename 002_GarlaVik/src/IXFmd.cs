@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Runtime.InteropServices;
-using GarlaVik.Serialization;
 
 namespace GarlaVik
 {

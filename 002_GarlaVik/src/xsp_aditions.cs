@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using DPUruNet;
-using DPUruNet.Constants;
 
 namespace GarlaVik
 {
