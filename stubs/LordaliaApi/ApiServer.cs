@@ -91,8 +91,11 @@ namespace LordaliaApi
 
                 case "POST /admin/user/SaveOnlyUser":
                     var user = JsonConvert.DeserializeObject<GarletorUserModel>(pBody);
-                    _venue.Users.RemoveAll(u => u.UserID == user.UserID);
-                    _venue.Users.Add(user);
+                    int index = _venue.Users.FindIndex(u => u.UserID == user.UserID);
+                    if (index < 0)
+                        _venue.Users.Add(user);
+                    else
+                        _venue.Users[index] = user;
                     return user;
 
                 case "GET /admin/user/GetClockInOutPerUser":
