@@ -45,7 +45,7 @@ namespace Tests
         {
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings.json");
             File.Delete(file);
-            string refused = null;
+            string refused = null, refusedURL = null;
             bool writtenWhenRefused = true;
             var settings = new Settings();
 
@@ -57,10 +57,16 @@ namespace Tests
                 refused = Dialog.Control(form, "MessageLabel").Text;
                 writtenWhenRefused = File.Exists(file);
                 Dialog.Control(form, "VenueIDTextBox").Text = "12";
+                Dialog.Control(form, "URLTextBox").Text = " ";
+                ((Button)Dialog.Control(form, "SaveButton")).PerformClick();
+                refusedURL = Dialog.Control(form, "MessageLabel").Text;
+                writtenWhenRefused |= File.Exists(file);
+                Dialog.Control(form, "URLTextBox").Text = "http://127.0.0.1:5080";
                 ((Button)Dialog.Control(form, "SaveButton")).PerformClick();
             });
 
             Assert.Contains("Venue ID", refused);
+            Assert.Contains("URL", refusedURL);
             Assert.False(writtenWhenRefused);
             Assert.Equal(12, settings._VENUEID);
             Assert.Equal(12, SettingsController.ReadFromJsonFile().VenueID);

@@ -28,8 +28,6 @@ namespace LordaliaApi
             _venue = JsonConvert.DeserializeObject<VenueData>(File.ReadAllText(pVenueFile));
         }
 
-        public List<GarletorUserModel> Users => _venue.Users;
-
         public void Start()
         {
             _listener.Start();
