@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using GarlaVik;
 using Xunit;
 
@@ -46,6 +48,42 @@ namespace Tests
             Assert.Equal(Finger.Size, view.Width);
             Assert.Equal(Finger.Pixels(0), (byte[])view.Bytes.ToArray(typeof(byte)));
             Assert.NotEmpty(Convert.FromBase64String(view.Bitmap(0.5)));
+
+            // Imported at the resolution given, turned when asked.
+            XFid imported = new XImporter().ImportDpFid(result.Fid.Bytes, "ANSI", 1000, 1).Fid;
+            byte[] turned = Finger.Pixels(0);
+            Array.Reverse(turned);
+            Assert.Equal(1000, imported.Resolution);
+            Assert.Equal(turned, (byte[])((XFid.XFiv)imported.Fivs[0]).Bytes.ToArray(typeof(byte)));
+        }
+
+        [Fact]
+        public void A_capture_that_throws_is_shown_to_the_user_and_leaves_the_host_running()
+        {
+            new XReader().Capture("ANSI", 0, 5000, 500);
+
+            Form shown = null;
+            for (int i = 0; i < 100 && shown == null; i++)
+            {
+                Thread.Sleep(50);
+                shown = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"));
+            }
+            Assert.NotNull(shown);
+            shown.Invoke((Action)shown.Close);
+        }
+
+        [Fact]
+        public void Objects_are_not_marked_safe_for_untrusted_callers_or_data()
+        {
+            Guid iid = Guid.Empty;
+            foreach (IObjectSafety objectSafety in new IObjectSafety[] { new XReader(), new XFid() })
+            {
+                int supported, enabled;
+                objectSafety.GetInterfaceSafetyOptions(ref iid, out supported, out enabled);
+
+                Assert.Equal(0, supported | enabled);
+                Assert.NotEqual(0, objectSafety.SetInterfaceSafetyOptions(ref iid, 3, 3));
+            }
         }
 
         [Fact]

@@ -41,6 +41,19 @@ namespace Tests
         }
 
         [Fact]
+        public void One_CommunicationWrapper_sends_each_post_its_own_body_and_a_later_get_none()
+        {
+            using (new VenueApi())
+            {
+                var wrapper = new CommunicationWrapper();
+                wrapper.Post<GarletorUserModel>("/admin/user/SaveOnlyUser", new GarletorUserModel { UserID = 9, UserName = "New" });
+
+                Assert.Equal("Renamed", wrapper.Post<GarletorUserModel>("/admin/user/SaveOnlyUser", new GarletorUserModel { UserID = 9, UserName = "Renamed" }).UserName);
+                Assert.Equal(5, wrapper.Get<List<GarletorUserModel>>("/dataTables/LoadAllUsers").Count);
+            }
+        }
+
+        [Fact]
         public void Settings_refuses_a_bad_venue_ID_and_writes_good_input()
         {
             string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings.json");

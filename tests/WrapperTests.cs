@@ -21,11 +21,16 @@ namespace Tests
                 File.WriteAllText(_servicesLinks, "{ \"SEMPERAPI\": \"" + api.Url + "\" }");
                 try
                 {
-                    var users = new Wrapper.CommunicationWrapper(APIs.LORDALIA).Get<List<GarletorUserModel>>("/dataTables/LoadAllUsers");
-                    var saved = new Wrapper.CommunicationWrapper(APIs.LORDALIA).Post<GarletorUserModel>("/admin/user/SaveOnlyUser", new GarletorUserModel { UserID = 9, UserName = "New" });
+                    var wrapper = new Wrapper.CommunicationWrapper(APIs.LORDALIA);
+                    var users = wrapper.Get<List<GarletorUserModel>>("/dataTables/LoadAllUsers");
+                    var saved = wrapper.Post<GarletorUserModel>("/admin/user/SaveOnlyUser", new GarletorUserModel { UserID = 9, UserName = "New" });
+                    // Each call on one wrapper sends its own body, and a later GET none.
+                    var renamed = wrapper.Post<GarletorUserModel>("/admin/user/SaveOnlyUser", new GarletorUserModel { UserID = 9, UserName = "Renamed" });
 
                     Assert.Equal(4, users.Count);
                     Assert.Equal("New", saved.UserName);
+                    Assert.Equal("Renamed", renamed.UserName);
+                    Assert.Equal(5, wrapper.Get<List<GarletorUserModel>>("/dataTables/LoadAllUsers").Count);
                 }
                 finally
                 {

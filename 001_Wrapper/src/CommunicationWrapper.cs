@@ -15,7 +15,8 @@ namespace Wrapper
 {
     /// <summary>
     /// Every request shares one RestRequest, so headers set in the constructor go out on every
-    /// call. Calls on one instance are not isolated from each other.
+    /// call. A call's body is dropped once it has been sent; calls running at the same time on one
+    /// instance are not isolated from each other.
     /// </summary>
     public class CommunicationWrapper : ICommunicationWrapper
     {
@@ -237,7 +238,7 @@ namespace Wrapper
                 if (!File.Exists(machineFile))
                 {
                     // A missing fallback file is an IOException, not an empty result.
-                    throw new IOException("CommunicationWrapper could not read LordaliaConfig - From Project '" + System.Reflection.Assembly.GetEntryAssembly().GetName().Name + "'");
+                    throw new IOException("CommunicationWrapper could not read LordaliaConfig - From Project '" + System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name + "'");
                 }
 
                 string sconfigFile = File.ReadAllText(machineFile);
@@ -312,12 +313,14 @@ namespace Wrapper
         {
             _request.Resource = pEndpoint;
             _request.Method = Method.POST;
-            // The body parameter is added to the shared request, which is also used by later calls
-            // on this instance.
+            // The body parameter is added to the shared request; it and the Body made of it are
+            // removed once sent, so later calls on this instance don't send it again.
             Parameter data = this.CreateParameter(pData);
             _request.AddParameter(data);
 
             IRestResponse response = _client.Execute(_request);
+            _request.Parameters.Remove(data);
+            _request.Body = null;
 
             ValidateResponseStatus(response);
 
@@ -332,6 +335,8 @@ namespace Wrapper
             _request.AddParameter(data);
 
             var response = await _client.ExecutePostTaskAsync(_request);
+            _request.Parameters.Remove(data);
+            _request.Body = null;
 
             ValidateResponseStatus(response);
 
@@ -346,6 +351,8 @@ namespace Wrapper
             _request.AddParameter(data);
 
             IRestResponse response = _client.Execute(_request);
+            _request.Parameters.Remove(data);
+            _request.Body = null;
 
             ValidateResponseStatus(response);
 
@@ -361,6 +368,8 @@ namespace Wrapper
             _request.AddParameter(data);
             // Runs the synchronous Execute on a pool thread instead of an async RestSharp call.
             var response = await Task.Run(() => _client.Execute(_request));
+            _request.Parameters.Remove(data);
+            _request.Body = null;
 
             ValidateResponseStatus(response);
 

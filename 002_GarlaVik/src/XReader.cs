@@ -250,10 +250,10 @@ namespace GarlaVik
             DPUruNet.Constants.Formats.Fid intputFormat = (DPUruNet.Constants.Formats.Fid)Enum.Parse(typeof(DPUruNet.Constants.Formats.Fid), (string)((Object[])parameters)[0]);
             DPUruNet.Constants.CaptureProcessing processing = (DPUruNet.Constants.CaptureProcessing)((Object[])parameters)[1];
 
-            DPUruNet.CaptureResult result = m_reader.Capture(intputFormat, processing, (int)((Object[])parameters)[2], (int)((Object[])parameters)[3]);
-
             try
             {
+                DPUruNet.CaptureResult result = m_reader.Capture(intputFormat, processing, (int)((Object[])parameters)[2], (int)((Object[])parameters)[3]);
+
                 On_Captured(new XReader(m_reader), new XCaptureResult(result));
                 OnCaptured(new XReader(m_reader), new XCaptureResult(result));
             }
@@ -324,10 +324,12 @@ namespace GarlaVik
         {
             using (RegistryKey classKey = Registry.ClassesRoot.OpenSubKey("CLSID\\" + t.GUID.ToString("B"), true))
             {
-                RegistryKey inprocServer = classKey.OpenSubKey("InprocServer32", true);
-                if (inprocServer != null)
+                using (RegistryKey inprocServer = classKey.OpenSubKey("InprocServer32", true))
                 {
-                    inprocServer.SetValue(null, Environment.SystemDirectory + "\\mscoree.dll");
+                    if (inprocServer != null)
+                    {
+                        inprocServer.SetValue(null, Environment.SystemDirectory + "\\mscoree.dll");
+                    }
                 }
 
                 using (classKey.CreateSubKey("Control"))
@@ -368,7 +370,8 @@ namespace GarlaVik
 
         public int GetInterfaceSafetyOptions(ref Guid riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
         {
-            ObjectSafetyOptions options = ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_CALLER | ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_DATA;
+            // Safe for neither untrusted callers nor untrusted data: a page's script can't drive the reader unasked.
+            ObjectSafetyOptions options = 0;
             pdwSupportedOptions = (int)options;
             pdwEnabledOptions = (int)options;
             return 0;
@@ -376,7 +379,8 @@ namespace GarlaVik
 
         public int SetInterfaceSafetyOptions(ref Guid riid, int dwOptionSetMask, int dwEnabledOptions)
         {
-            return 0;
+            // E_FAIL when asked to enable an option, as none is supported.
+            return (dwOptionSetMask & dwEnabledOptions) == 0 ? 0 : unchecked((int)0x80004005);
         }
 
         public enum ObjectSafetyOptions

@@ -20,6 +20,7 @@ namespace GarlaVik
 
         public System.Collections.ArrayList GetReaders()
         {
+            Dispose();
             m_readers = DPUruNet.ReaderCollection.GetReaders();
 
             System.Collections.ArrayList en = new System.Collections.ArrayList();
@@ -34,7 +35,8 @@ namespace GarlaVik
 
         public void Dispose()
         {
-            m_readers.Dispose();
+            if (m_readers != null)
+                m_readers.Dispose();
         }
     }
 }

@@ -18,7 +18,8 @@ namespace GarlaVik
 
         public int GetInterfaceSafetyOptions(ref Guid riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
         {
-            ObjectSafetyOptions supportedAndEnabledOptions = ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_CALLER | ObjectSafetyOptions.INTERFACESAFE_FOR_UNTRUSTED_DATA;
+            // Safe for neither untrusted callers nor untrusted data: a page's script can't use the objects unasked.
+            ObjectSafetyOptions supportedAndEnabledOptions = 0;
             pdwSupportedOptions = (int)supportedAndEnabledOptions;
             pdwEnabledOptions = (int)supportedAndEnabledOptions;
             return 0;
@@ -26,7 +27,8 @@ namespace GarlaVik
 
         public int SetInterfaceSafetyOptions(ref Guid riid, int dwOptionSetMask, int dwEnabledOptions)
         {
-            return 0;
+            // E_FAIL when asked to enable an option, as none is supported.
+            return (dwOptionSetMask & dwEnabledOptions) == 0 ? 0 : unchecked((int)0x80004005);
         }
     }
 }

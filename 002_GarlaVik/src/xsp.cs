@@ -340,7 +340,11 @@ namespace GarlaVik
                 else
                 {
                     Bitmap bmpResized = new Bitmap(Convert.ToInt32(bmp.Width*sizeRatio), Convert.ToInt32(bmp.Height*sizeRatio));
-                    Graphics.FromImage(bmpResized).DrawImage(bmp, 0, 0, bmpResized.Width + 1, bmpResized.Height + 1);
+                    using (Graphics graphics = Graphics.FromImage(bmpResized))
+                    {
+                        graphics.DrawImage(bmp, 0, 0, bmpResized.Width + 1, bmpResized.Height + 1);
+                    }
+                    bmp.Dispose();
                     return bmpResized;
                 }
             }

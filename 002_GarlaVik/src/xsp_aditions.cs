@@ -69,7 +69,7 @@ namespace GarlaVik
             if (!Enum.IsDefined(typeof(Constants.Formats.Fid), format))
                 return new XFidResult(new DPUruNet.DataResult<Fid>(Constants.ResultCode.DP_INVALID_PARAMETER, null));
 
-            return new XFidResult(Importer.ImportDpFid((byte[])bytes.ToArray(typeof(byte)), (Constants.Formats.Fid)Enum.Parse(typeof(Constants.Formats.Fid), format), 500, false));
+            return new XFidResult(Importer.ImportDpFid((byte[])bytes.ToArray(typeof(byte)), (Constants.Formats.Fid)Enum.Parse(typeof(Constants.Formats.Fid), format), resolutionIn, rotate != 0));
         }
 
         public XFidResult ImportFid(ArrayList bytes, string formatIn)

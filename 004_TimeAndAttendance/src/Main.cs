@@ -164,6 +164,7 @@ namespace TimeAndAttendance
         {
             Settings s = new Settings();
             s.ShowDialog();
+            s.Dispose();
         }
 
         private void ExitButton_Click(object sender, EventArgs e)

@@ -190,9 +190,16 @@ namespace DPUruNet
             return Import(() => Fid.FromBytes(bytes, format));
         }
 
+        /// <summary>Takes the image at the given resolution, turned by 180 degrees when rotate is set.</summary>
         public static DataResult<Fid> ImportDpFid(byte[] bytes, Constants.Formats.Fid format, int resolution, bool rotate)
         {
-            return Import(() => Fid.FromBytes(bytes, format));
+            return Import(() =>
+            {
+                Fid.Fiv view = Fid.FromBytes(bytes, format).Views[0];
+                byte[] raw = (byte[])view.RawImage.Clone();
+                if (rotate) Array.Reverse(raw);
+                return new Fid(format, resolution, view.Width, view.Height, raw);
+            });
         }
 
         private static DataResult<T> Import<T>(Func<T> read) where T : class

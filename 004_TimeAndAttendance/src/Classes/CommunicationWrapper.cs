@@ -153,7 +153,10 @@ namespace TimeAndAttendance.Classes
             _request.Method = Method.DELETE;
             var param = CreateParameter(toDelete);
             _request.AddParameter(param);
-            if (Convert.ToInt32(_client.Execute(_request).StatusCode) == 0)
+            var response = _client.Execute(_request);
+            _request.Parameters.Remove(param);
+            _request.Body = null;
+            if (Convert.ToInt32(response.StatusCode) == 0)
             {
                 throw new System.EntryPointNotFoundException(_UndefinedErrorText);
             }
@@ -175,6 +178,8 @@ namespace TimeAndAttendance.Classes
             var param = CreateParameter(toPost);
             _request.AddParameter(param);
             var response = _client.Execute(_request);
+            _request.Parameters.Remove(param);
+            _request.Body = null;
 
             ValidateResponseStatus(response);
 
@@ -187,6 +192,8 @@ namespace TimeAndAttendance.Classes
             var param = CreateParameter(toPost);
             _request.AddParameter(param);
             var response = _client.Execute(_request);
+            _request.Parameters.Remove(param);
+            _request.Body = null;
 
             ValidateResponseStatus(response);
 
@@ -199,6 +206,8 @@ namespace TimeAndAttendance.Classes
             var param = CreateParameter(toPut);
             _request.AddParameter(param);
             var response = _client.Execute(_request);
+            _request.Parameters.Remove(param);
+            _request.Body = null;
 
             ValidateResponseStatus(response);
         }
@@ -221,6 +230,8 @@ namespace TimeAndAttendance.Classes
             var param = CreateParameter(toPost);
             _request.AddParameter(param);
             _client.ExecuteAsync(_request, response => { });
+            _request.Parameters.Remove(param);
+            _request.Body = null;
         }
 
         private void PostAsync(List<Object> toPost)
@@ -230,6 +241,8 @@ namespace TimeAndAttendance.Classes
             var param = CreateParameter(toPost);
             _request.AddParameter(param);
             _client.ExecuteAsync(_request, response => { });
+            _request.Parameters.Remove(param);
+            _request.Body = null;
         }
 
         private void ValidateResponseStatus(IRestResponse pResponse)
