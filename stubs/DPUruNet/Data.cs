@@ -196,9 +196,8 @@ namespace DPUruNet
             return Import(() =>
             {
                 Fid.Fiv view = Fid.FromBytes(bytes, format).Views[0];
-                byte[] raw = (byte[])view.RawImage.Clone();
-                if (rotate) Array.Reverse(raw);
-                return new Fid(format, resolution, view.Width, view.Height, raw);
+                if (rotate) Array.Reverse(view.RawImage);
+                return new Fid(format, resolution, view.Width, view.Height, view.RawImage);
             });
         }
 
