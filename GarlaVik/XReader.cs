@@ -247,12 +247,12 @@ namespace GarlaVik
 
         private void CaptureThread(Object parameters)
         {
-            DPUruNet.Constants.Formats.Fid intputFormat = (DPUruNet.Constants.Formats.Fid)Enum.Parse(typeof(DPUruNet.Constants.Formats.Fid), (string)((Object[])parameters)[0]);
+            DPUruNet.Constants.Formats.Fid formatOut = (DPUruNet.Constants.Formats.Fid)Enum.Parse(typeof(DPUruNet.Constants.Formats.Fid), (string)((Object[])parameters)[0]);
             DPUruNet.Constants.CaptureProcessing processing = (DPUruNet.Constants.CaptureProcessing)((Object[])parameters)[1];
 
             try
             {
-                DPUruNet.CaptureResult result = m_reader.Capture(intputFormat, processing, (int)((Object[])parameters)[2], (int)((Object[])parameters)[3]);
+                DPUruNet.CaptureResult result = m_reader.Capture(formatOut, processing, (int)((Object[])parameters)[2], (int)((Object[])parameters)[3]);
 
                 On_Captured(new XReader(m_reader), new XCaptureResult(result));
                 OnCaptured(new XReader(m_reader), new XCaptureResult(result));
@@ -371,9 +371,8 @@ namespace GarlaVik
         public int GetInterfaceSafetyOptions(ref Guid riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
         {
             // Safe for neither untrusted callers nor untrusted data: a page's script can't drive the reader unasked.
-            ObjectSafetyOptions options = 0;
-            pdwSupportedOptions = (int)options;
-            pdwEnabledOptions = (int)options;
+            pdwSupportedOptions = 0;
+            pdwEnabledOptions = 0;
             return 0;
         }
 

@@ -23,14 +23,14 @@ namespace GarlaVik
             Dispose();
             m_readers = DPUruNet.ReaderCollection.GetReaders();
 
-            System.Collections.ArrayList en = new System.Collections.ArrayList();
+            System.Collections.ArrayList readers = new System.Collections.ArrayList();
 
             foreach (DPUruNet.Reader reader in m_readers)
             {
-                en.Add(new XReader(reader));
+                readers.Add(new XReader(reader));
             }
 
-            return en;
+            return readers;
         }
 
         public void Dispose()

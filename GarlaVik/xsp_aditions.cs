@@ -123,10 +123,10 @@ namespace GarlaVik
 
         public void LoadFmdsXml(string fmds)
         {
-            string[] xmStringArray = fmds.Split(new string[] { "</Fmd>" }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (string xmString in xmStringArray)
+            string[] xmlStrings = fmds.Split(new string[] { "</Fmd>" }, StringSplitOptions.RemoveEmptyEntries);
+            foreach (string xmlString in xmlStrings)
             {
-                m_fmds.Add(Fmd.DeserializeXml(String.Format("{0}</Fmd>", xmString)));
+                m_fmds.Add(Fmd.DeserializeXml(String.Format("{0}</Fmd>", xmlString)));
             }
         }
         public void LoadFmd(XFmd fmd)
@@ -218,11 +218,11 @@ namespace GarlaVik
 
         public void LoadFmdsXml(string fmds)
         {
-            string[] xmStringArray = fmds.Split(new string[] { "</Fmd>" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] xmlStrings = fmds.Split(new string[] { "</Fmd>" }, StringSplitOptions.RemoveEmptyEntries);
 
-            foreach (string xmString in xmStringArray )
+            foreach (string xmlString in xmlStrings )
             {
-                m_fmdsList.Add(Fmd.DeserializeXml(String.Format("{0}</Fmd>", xmString)));
+                m_fmdsList.Add(Fmd.DeserializeXml(String.Format("{0}</Fmd>", xmlString)));
             }
         }
 

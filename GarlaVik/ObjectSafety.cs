@@ -19,9 +19,8 @@ namespace GarlaVik
         public int GetInterfaceSafetyOptions(ref Guid riid, out int pdwSupportedOptions, out int pdwEnabledOptions)
         {
             // Safe for neither untrusted callers nor untrusted data: a page's script can't use the objects unasked.
-            ObjectSafetyOptions supportedAndEnabledOptions = 0;
-            pdwSupportedOptions = (int)supportedAndEnabledOptions;
-            pdwEnabledOptions = (int)supportedAndEnabledOptions;
+            pdwSupportedOptions = 0;
+            pdwEnabledOptions = 0;
             return 0;
         }
 
