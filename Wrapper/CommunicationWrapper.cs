@@ -88,11 +88,11 @@ namespace Wrapper
             {
                 foreach (string key in pCommonHeaders.Keys)
                 {
-                    string tmp;
+                    string value;
 
-                    if (pCommonHeaders.TryGetValue(key, out tmp))
+                    if (pCommonHeaders.TryGetValue(key, out value))
                     {
-                        _request.AddHeader(key, tmp);
+                        _request.AddHeader(key, value);
                     }
                 }
             }
@@ -178,12 +178,12 @@ namespace Wrapper
 
             string apiLink = string.Empty;
 
-            string lconfiFilePath = AppDomain.CurrentDomain.BaseDirectory + "ServicesLinks.json";
+            string servicesLinksFile = AppDomain.CurrentDomain.BaseDirectory + "ServicesLinks.json";
             // When this file exists its value is returned for every listed API, even if null or
             // empty. Later sources are not consulted.
-            if (File.Exists(lconfiFilePath))
+            if (File.Exists(servicesLinksFile))
             {
-                string configFile = File.ReadAllText(lconfiFilePath);
+                string configFile = File.ReadAllText(servicesLinksFile);
                 ServicesConfig config = JsonConvert.DeserializeObject<ServicesConfig>(configFile);
 
                 switch (pApi)
@@ -241,8 +241,8 @@ namespace Wrapper
                     throw new IOException("CommunicationWrapper could not read LordaliaConfig - From Project '" + System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name + "'");
                 }
 
-                string sconfigFile = File.ReadAllText(machineFile);
-                LordaliaConfig config = JsonConvert.DeserializeObject<LordaliaConfig>(sconfigFile);
+                string machineConfigFile = File.ReadAllText(machineFile);
+                LordaliaConfig config = JsonConvert.DeserializeObject<LordaliaConfig>(machineConfigFile);
 
                 switch (pApi)
                 {
@@ -292,8 +292,8 @@ namespace Wrapper
 
             ValidateResponseStatus(response);
 
-            XmlDeserializer deserial = new XmlDeserializer();
-            return deserial.Deserialize<T>(response);
+            XmlDeserializer deserializer = new XmlDeserializer();
+            return deserializer.Deserialize<T>(response);
         }
 
         public async Task<T> GetAsync<T>(string endpoint)

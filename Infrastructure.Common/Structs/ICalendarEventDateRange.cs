@@ -17,8 +17,7 @@ namespace Infrastructure.Common.Structs {
             // Null and other types compare unequal.
             if (pObject is ICalendarEventDateRange) {
 
-                var compareDateRange = (ICalendarEventDateRange)pObject;
-                return Equals(compareDateRange);
+                return Equals((ICalendarEventDateRange)pObject);
             }
 
             return false;
