@@ -31,10 +31,10 @@ namespace TimeAndAttendance
 
         private void Main_Load(object sender, EventArgs e)
         {
-            var _aSettingsController = SettingsController.ReadFromJsonFile();
+            var settings = SettingsController.ReadFromJsonFile();
             // The settings dialog is shown only when the stored VenueID is zero or below, or the
             // URL is empty. The values it holds on close are saved before startup runs.
-            if (_aSettingsController.VenueID <= 0 || string.IsNullOrEmpty(_aSettingsController.URL))
+            if (settings.VenueID <= 0 || string.IsNullOrEmpty(settings.URL))
             {
                 var aSettings = new Settings();
                 aSettings.ShowDialog();
@@ -84,41 +84,41 @@ namespace TimeAndAttendance
 
         private void setTimeAndAttendanceData()
         {
-            DateTime TODAY = DateTime.Today;
+            DateTime today = DateTime.Today;
             // Covers the whole of today, from midnight to one tick before the next midnight
             // (00:00:00.0000000 to 23:59:59.9999999).
-            var _TIMEANDATTENDANCE_TODAY = RequestsController.LoadTimeAndAttendanceAppData(TODAY, TODAY.AddDays(1).AddTicks(-1));
+            var todaysRecords = RequestsController.LoadTimeAndAttendanceAppData(today, today.AddDays(1).AddTicks(-1));
             // The list is cleared only when records arrive. A null or empty result leaves the
             // previous rows on screen.
-            if (_TIMEANDATTENDANCE_TODAY != null && _TIMEANDATTENDANCE_TODAY.Count > 0)
+            if (todaysRecords != null && todaysRecords.Count > 0)
             {
                 ScanHistoryListview.Items.Clear();
                 try
                 {
-                    foreach (TimeAndAttendanceHistoryData TANDA in _TIMEANDATTENDANCE_TODAY)
+                    foreach (TimeAndAttendanceHistoryData record in todaysRecords)
                     {
                         // Records whose clock-out equals SqlDateTime.MaxValue are not listed.
-                        if (TANDA.DateClockOut != SqlDateTime.MaxValue)
+                        if (record.DateClockOut != SqlDateTime.MaxValue)
                         {
                             // The ID goes in the TimeID column, which has zero width and so is
                             // hidden.
-                            var l = new ListViewItem(TANDA.TimeAndAttendanceID.ToString());
-                            l.SubItems.Add(TANDA.UserName);
-                            var ClockInColumn = new ListViewItem.ListViewSubItem(l, "");
+                            var item = new ListViewItem(record.TimeAndAttendanceID.ToString());
+                            item.SubItems.Add(record.UserName);
+                            var clockInDateCell = new ListViewItem.ListViewSubItem(item, "");
                             // The date cell stays blank when the clock-in equals
                             // SqlDateTime.MinValue.
-                            if (TANDA.DateClockIn != SqlDateTime.MinValue)
+                            if (record.DateClockIn != SqlDateTime.MinValue)
                             {
-                                ClockInColumn.Text = TANDA.DateClockIn.ToString("dd MMMM yyyy");
+                                clockInDateCell.Text = record.DateClockIn.ToString("dd MMMM yyyy");
                             }
 
-                            l.SubItems.Add(ClockInColumn);
-                            var clockOutColumn = new ListViewItem.ListViewSubItem(l, "");
+                            item.SubItems.Add(clockInDateCell);
+                            var clockInTimeCell = new ListViewItem.ListViewSubItem(item, "");
                             // This column's header reads "Clock In Time", so it shows the clock-in
                             // time.
-                            clockOutColumn.Text = TANDA.DateClockIn.ToString("HH:mm:ss");
-                            l.SubItems.Add(clockOutColumn);
-                            ScanHistoryListview.Items.Add(l);
+                            clockInTimeCell.Text = record.DateClockIn.ToString("HH:mm:ss");
+                            item.SubItems.Add(clockInTimeCell);
+                            ScanHistoryListview.Items.Add(item);
                         }
                     }
                 }
@@ -151,7 +151,7 @@ namespace TimeAndAttendance
             u.Dispose();
         }
 
-        private void SupperVisorButton_Click(object sender, EventArgs e)
+        private void SupervisorButton_Click(object sender, EventArgs e)
         {
             Capture c = new Capture(true, _USERS);
             c.ShowDialog();
@@ -218,11 +218,11 @@ namespace TimeAndAttendance
         private System.Windows.Forms.Label VenueNameLabel;
         private System.Windows.Forms.Button ExitButton;
         private System.Windows.Forms.Button SetupEmployeeButton;
-        private System.Windows.Forms.Button SupperVisorButton;
+        private System.Windows.Forms.Button SupervisorButton;
         private System.Windows.Forms.ListView ScanHistoryListview;
         private System.Windows.Forms.ColumnHeader UserColumn;
-        private System.Windows.Forms.ColumnHeader ClockInColumn;
-        private System.Windows.Forms.ColumnHeader ClockOutColumn;
+        private System.Windows.Forms.ColumnHeader ClockInDateColumn;
+        private System.Windows.Forms.ColumnHeader ClockInTimeColumn;
         private System.Windows.Forms.PictureBox SettingsPictureBox;
         private System.Windows.Forms.ColumnHeader TimeID;
         private System.Windows.Forms.Button ClockInOutBtn;
@@ -235,12 +235,12 @@ namespace TimeAndAttendance
             this.VenueNameLabel = new System.Windows.Forms.Label();
             this.ExitButton = new System.Windows.Forms.Button();
             this.SetupEmployeeButton = new System.Windows.Forms.Button();
-            this.SupperVisorButton = new System.Windows.Forms.Button();
+            this.SupervisorButton = new System.Windows.Forms.Button();
             this.ScanHistoryListview = new System.Windows.Forms.ListView();
             this.TimeID = new System.Windows.Forms.ColumnHeader();
             this.UserColumn = new System.Windows.Forms.ColumnHeader();
-            this.ClockInColumn = new System.Windows.Forms.ColumnHeader();
-            this.ClockOutColumn = new System.Windows.Forms.ColumnHeader();
+            this.ClockInDateColumn = new System.Windows.Forms.ColumnHeader();
+            this.ClockInTimeColumn = new System.Windows.Forms.ColumnHeader();
             this.ClockInOutBtn = new System.Windows.Forms.Button();
             this.HeaderPanel.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.SettingsPictureBox)).BeginInit();
@@ -330,29 +330,29 @@ namespace TimeAndAttendance
             this.SetupEmployeeButton.UseVisualStyleBackColor = false;
             this.SetupEmployeeButton.Click += new System.EventHandler(this.SetupEmployeeButton_Click);
             // 
-            // SupperVisorButton
+            // SupervisorButton
             // 
-            this.SupperVisorButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.SupperVisorButton.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(25)))), ((int)(((byte)(118)))), ((int)(((byte)(210)))));
-            this.SupperVisorButton.FlatAppearance.BorderSize = 0;
-            this.SupperVisorButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.SupperVisorButton.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Bold);
-            this.SupperVisorButton.ForeColor = System.Drawing.Color.White;
-            this.SupperVisorButton.Location = new System.Drawing.Point(361, 118);
-            this.SupperVisorButton.Name = "SupperVisorButton";
-            this.SupperVisorButton.Size = new System.Drawing.Size(145, 42);
-            this.SupperVisorButton.TabIndex = 11;
-            this.SupperVisorButton.Text = "Supervisor Override";
-            this.SupperVisorButton.UseVisualStyleBackColor = false;
-            this.SupperVisorButton.Click += new System.EventHandler(this.SupperVisorButton_Click);
+            this.SupervisorButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.SupervisorButton.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(25)))), ((int)(((byte)(118)))), ((int)(((byte)(210)))));
+            this.SupervisorButton.FlatAppearance.BorderSize = 0;
+            this.SupervisorButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.SupervisorButton.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Bold);
+            this.SupervisorButton.ForeColor = System.Drawing.Color.White;
+            this.SupervisorButton.Location = new System.Drawing.Point(361, 118);
+            this.SupervisorButton.Name = "SupervisorButton";
+            this.SupervisorButton.Size = new System.Drawing.Size(145, 42);
+            this.SupervisorButton.TabIndex = 11;
+            this.SupervisorButton.Text = "Supervisor Override";
+            this.SupervisorButton.UseVisualStyleBackColor = false;
+            this.SupervisorButton.Click += new System.EventHandler(this.SupervisorButton_Click);
             // 
             // ScanHistoryListview
             // 
             this.ScanHistoryListview.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.TimeID,
             this.UserColumn,
-            this.ClockInColumn,
-            this.ClockOutColumn});
+            this.ClockInDateColumn,
+            this.ClockInTimeColumn});
             this.ScanHistoryListview.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.ScanHistoryListview.HideSelection = false;
             this.ScanHistoryListview.Location = new System.Drawing.Point(7, 70);
@@ -373,19 +373,19 @@ namespace TimeAndAttendance
             this.UserColumn.Text = "Employee";
             this.UserColumn.Width = 140;
             // 
-            // ClockInColumn
+            // ClockInDateColumn
             // 
-            this.ClockInColumn.DisplayIndex = 1;
-            this.ClockInColumn.Text = "Clock In Date";
-            this.ClockInColumn.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
-            this.ClockInColumn.Width = 100;
+            this.ClockInDateColumn.DisplayIndex = 1;
+            this.ClockInDateColumn.Text = "Clock In Date";
+            this.ClockInDateColumn.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
+            this.ClockInDateColumn.Width = 100;
             // 
-            // ClockOutColumn
+            // ClockInTimeColumn
             // 
-            this.ClockOutColumn.DisplayIndex = 2;
-            this.ClockOutColumn.Text = "Clock In Time";
-            this.ClockOutColumn.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
-            this.ClockOutColumn.Width = 100;
+            this.ClockInTimeColumn.DisplayIndex = 2;
+            this.ClockInTimeColumn.Text = "Clock In Time";
+            this.ClockInTimeColumn.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
+            this.ClockInTimeColumn.Width = 100;
             // 
             // ClockInOutBtn
             // 
@@ -410,7 +410,7 @@ namespace TimeAndAttendance
             this.ClientSize = new System.Drawing.Size(513, 409);
             this.Controls.Add(this.ClockInOutBtn);
             this.Controls.Add(this.ScanHistoryListview);
-            this.Controls.Add(this.SupperVisorButton);
+            this.Controls.Add(this.SupervisorButton);
             this.Controls.Add(this.SetupEmployeeButton);
             this.Controls.Add(this.ExitButton);
             this.Controls.Add(this.HeaderPanel);

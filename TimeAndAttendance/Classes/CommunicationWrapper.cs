@@ -45,18 +45,18 @@ namespace TimeAndAttendance.Classes
         {
             try
             {
-                var retValue = SettingsController.ReadFromJsonFile();
+                var settings = SettingsController.ReadFromJsonFile();
 
-                if (retValue != null)
+                if (settings != null)
                 {
                     if (String.IsNullOrEmpty(_apiURL))
                     {
-                        _apiURL = retValue.URL.ToString();
+                        _apiURL = settings.URL.ToString();
                     }
 
                     if (_VenueID <= 0)
                     {
-                        _VenueID = retValue.VenueID;
+                        _VenueID = settings.VenueID;
                     }
                 }
             }

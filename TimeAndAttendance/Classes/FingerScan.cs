@@ -69,7 +69,7 @@ namespace TimeAndAttendance.Classes
                     return false;
                 }
 
-                currentReader.On_Captured += new Reader.CaptureCallback(OnCaptured);
+                currentReader.On_Captured += OnCaptured;
 
                 if (!CaptureFingerAsync())
                 {
@@ -96,7 +96,7 @@ namespace TimeAndAttendance.Classes
                     captureResult == Constants.ResultCode.DP_DEVICE_FAILURE
                    )
                 {
-                    throw new Exception(captureResult.ToString() ?? "");
+                    throw new Exception(captureResult.ToString());
                 }
 
                 return true;

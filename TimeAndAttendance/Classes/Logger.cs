@@ -8,7 +8,7 @@ namespace TimeAndAttendance.Classes
     {
         private static int getAppVenueID()
         {
-            int? retValue = -1;
+            int retValue = -1;
             var settings = SettingsController.ReadFromJsonFile();
 
             if (settings != null)
@@ -16,7 +16,7 @@ namespace TimeAndAttendance.Classes
                 retValue = settings.VenueID;
             }
 
-            return (int)retValue;
+            return retValue;
         }
         public static void WriteLog(string pMessage, Exception pException)
         {

@@ -25,12 +25,11 @@ namespace TimeAndAttendance.Classes
             }
             else
             {
-                SettingsController retValue = new SettingsController
+                return new SettingsController
                 {
                     URL = "",
                     VenueID = 0
                 };
-                return retValue;
             }
         }
     }

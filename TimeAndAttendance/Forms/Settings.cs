@@ -18,9 +18,9 @@ namespace TimeAndAttendance.Forms
         public Settings()
         {
             InitializeComponent();
-            var _aSettingsController = SettingsController.ReadFromJsonFile();
-            _VENUEID = _aSettingsController.VenueID;
-            _URL = _aSettingsController.URL;
+            var settings = SettingsController.ReadFromJsonFile();
+            _VENUEID = settings.VenueID;
+            _URL = settings.URL;
             VenueIDTextBox.Text = _VENUEID > 0 ? _VENUEID.ToString() : "";
             URLTextBox.Text = _URL;
         }

@@ -47,9 +47,9 @@ namespace TimeAndAttendance.Forms
             UsersListView.Items.Clear();
             foreach (GarletorUserModel user in _users)
             {
-                var l = new ListViewItem(user.UserName) { Tag = user };
-                l.SubItems.Add(string.IsNullOrEmpty(user.FingerPrint) ? "" : "Yes");
-                UsersListView.Items.Add(l);
+                var item = new ListViewItem(user.UserName) { Tag = user };
+                item.SubItems.Add(string.IsNullOrEmpty(user.FingerPrint) ? "" : "Yes");
+                UsersListView.Items.Add(item);
             }
         }
 
