@@ -22,7 +22,7 @@ namespace Wrapper
         public static void OverrideValidation()
         {
             ServicePointManager.ServerCertificateValidationCallback = OnValidateCertificate;
-            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             ServicePointManager.Expect100Continue = true;
         }
     }

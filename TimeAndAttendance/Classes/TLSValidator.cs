@@ -13,7 +13,7 @@ namespace TimeAndAttendance.Classes
 
         public static void OverrideValidation()
         {
-            ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(OnValidateCertificate);
+            ServicePointManager.ServerCertificateValidationCallback = OnValidateCertificate;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             ServicePointManager.Expect100Continue = true;
         }
